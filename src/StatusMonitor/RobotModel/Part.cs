@@ -1,0 +1,46 @@
+namespace Telbezo.Palplus.Integration.Controls.StatusMonitor.RobotModel
+{
+	using System;
+	using System.Windows.Media.Media3D;
+
+	using Telbezo.Palplus.Base;
+
+	internal abstract class Part : Spatial
+	{
+		#region Methods
+
+		/// <summary>
+		/// The reference identifies the machine object this part shows and must not be null.
+		/// </summary>
+		protected internal virtual void Initialize(MachineObjectReference machineObjectReference)
+		{
+			if (machineObjectReference == null)
+			{
+				throw new ArgumentNullException("machineObjectReference");
+			}
+
+			this.MachineObjectReference = machineObjectReference;
+		}
+
+		/// <summary>
+		/// A part is only valid when both its transform and its visual were found in the
+		/// interaction model.
+		/// </summary>
+		protected internal override bool Validate()
+		{
+			return this.TransformObject != null && this.MainVisual != null;
+		}
+
+		#endregion
+
+		#region Properties
+
+		public MachineObjectReference MachineObjectReference
+		{
+			get;
+			protected set;
+		}
+
+		#endregion
+	}
+}
