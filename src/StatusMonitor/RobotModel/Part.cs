@@ -31,6 +31,25 @@ namespace Telbezo.Palplus.Integration.Controls.StatusMonitor.RobotModel
 			return this.TransformObject != null && this.MainVisual != null;
 		}
 
+		/// <summary>
+		/// A part attaches its main visual into its parent's attach point.
+		/// </summary>
+		protected override void OnAttach()
+		{
+			if (this.Parent != null && this.Parent.AttachVisual != null && this.MainVisual != null)
+			{
+				this.Parent.AttachVisual.Children.Add(this.MainVisual);
+			}
+		}
+
+		protected override void OnDetach()
+		{
+			if (this.Parent != null && this.Parent.AttachVisual != null)
+			{
+				this.Parent.AttachVisual.Children.Remove(this.MainVisual);
+			}
+		}
+
 		#endregion
 
 		#region Properties

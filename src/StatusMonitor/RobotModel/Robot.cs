@@ -251,11 +251,10 @@ namespace Telbezo.Palplus.Integration.Controls.StatusMonitor.RobotModel
 		{
 			foreach (RobotHead head in this.robotHeads)
 			{
-				// A head without ToolControl ends the whole update, so heads after it are not
-				// checked.
+				// A head without ToolControl is skipped; the heads after it are still checked.
 				if (head.RobotArm.ToolControl == null)
 				{
-					return;
+					continue;
 				}
 
 				// first child of tool control hold the tool
@@ -264,11 +263,11 @@ namespace Telbezo.Palplus.Integration.Controls.StatusMonitor.RobotModel
 				{
 					MachineObjectReference toolReference = toolControl.Children.FirstOrDefault();
 					Tool mountedTool = head.MountedTool;
-					// If the same tool is already mounted, nothing changes and no event is raised.
-					// This also returns before later heads are checked.
+					// If the same tool is already mounted, nothing changes and no event is raised
+					// for this head; the next head is checked.
 					if (mountedTool != null && mountedTool.MachineObjectReference.Equals(toolReference))
 					{
-						return;
+						continue;
 					}
 
 					// GetTool returns the cached instance for a known object id, so a tool parked
