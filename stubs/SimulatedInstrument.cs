@@ -85,12 +85,6 @@ namespace Telbezo.Palplus.PalPlusApi
 			}
 
 			values = values ?? new Dictionary<string, object>();
-			string unknownName = values.Keys.FirstOrDefault(key => !description.HasParameter(key));
-			if (unknownName != null)
-			{
-				throw new PalException(descriptionName + " has no parameter " + unknownName);
-			}
-
 			var parameters = description.ParameterDescriptions.Select(parameterDescription => new ParameterData(
 				parameterDescription,
 				values.ContainsKey(parameterDescription.Name) ? values[parameterDescription.Name] : DefaultValue(parameterDescription.ValueType)));
