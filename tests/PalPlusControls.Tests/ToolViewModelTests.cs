@@ -132,17 +132,19 @@ namespace PalPlusControls.Tests
         }
 
         [Fact]
-        public void AChangeOfTheToolUpdatesDatesVisibilityAndShowsNoneForAMissingNeedleType()
+        public void AChangeOfTheToolUpdatesItsOwnParametersButLeavesTheSmartSyringesValuesDatesAndVisibility()
         {
             var viewModel = this.CreateTool("ToolDescription", true, false, 0);
 
             this.instrument.SetParameter(this.tool, "NeedleType", null);
+            this.instrument.SetParameter(this.smartSyringe, "Volume", 25);
             this.instrument.SetParameter(this.smartSyringe, "MaximumStrokesCount", 100);
             this.instrument.SetParameter(this.smartSyringe, "FirstUsageDateIso", "2026-12-01T08:00:00");
-            EventMediator.NotifySubscribers("MachineObjectChanged", new MachineObjectEventArgs(this.tool));
             EventMediator.NotifySubscribers("MachineObjectChanged", new MachineObjectEventArgs(this.smartSyringe));
+            EventMediator.NotifySubscribers("MachineObjectChanged", new MachineObjectEventArgs(this.tool));
 
             Assert.Equal("None", Value(viewModel, "NeedleType"));
+            Assert.Equal(25, Value(viewModel, "Volume"));
             Assert.Contains("RemainingStrokes", Names(viewModel.DetailsToolParameters));
             Assert.Equal("01-Dec-2026", Value(viewModel, "FirstUsageDate"));
         }
