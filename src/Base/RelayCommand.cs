@@ -18,11 +18,6 @@ namespace Telbezo.Palplus.Integration.Controls.Base
 
         public RelayCommand(Action<object> execute)
         {
-            if (execute == null)
-            {
-                throw new ArgumentNullException("execute");
-            }
-
             this.execute = execute;
         }
 

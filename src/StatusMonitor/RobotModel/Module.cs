@@ -24,12 +24,6 @@ namespace Telbezo.Palplus.Integration.Controls.StatusMonitor.RobotModel
 
 		#region Methods
 
-		protected override void InitializeSpatial()
-		{
-			this.TransformObject = this.InteractionModel.GetInteractionObject("LocalTransform") as TranslateTransform3D;
-			this.MainVisual = this.InteractionModel.GetInteractionObject(this.InteractionModel.InteractionRoot) as ModelVisual3D;
-		}
-
 		protected override void UpdateData()
 		{
 			if (this.MachineObjectReference != null)

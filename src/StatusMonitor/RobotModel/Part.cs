@@ -32,6 +32,15 @@ namespace Telbezo.Palplus.Integration.Controls.StatusMonitor.RobotModel
 		}
 
 		/// <summary>
+		/// A part is moved by its LocalTransform, and its visual is its interaction root.
+		/// </summary>
+		protected override void InitializeSpatial()
+		{
+			this.TransformObject = this.InteractionModel.GetInteractionObject("LocalTransform") as TranslateTransform3D;
+			this.MainVisual = this.InteractionModel.GetInteractionObject(this.InteractionModel.InteractionRoot) as ModelVisual3D;
+		}
+
+		/// <summary>
 		/// A part attaches its main visual into its parent's attach point.
 		/// </summary>
 		protected override void OnAttach()
