@@ -137,7 +137,7 @@ namespace Telbezo.Palplus.Integration.Controls.StatusMonitor
 			get
 			{
 				var transform = this.TransformObject;
-				return new Vector3D(transform.OffsetX, -transform.OffsetZ, transform.OffsetY);
+				return new Vector3D(transform.OffsetX, transform.OffsetZ, -transform.OffsetY);
 			}
 			
 			set

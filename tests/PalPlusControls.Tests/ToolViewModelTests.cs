@@ -104,9 +104,15 @@ namespace PalPlusControls.Tests
         }
 
         [Fact]
-        public void TheCommandsSwitchBetweenThePagesAndTheNotMountedMessageComesFromTheResources()
+        public void TheCommandsSwitchBetweenThePagesNamingTheToolShowsItAndTheNotMountedMessageComesFromTheResources()
         {
             var viewModel = new SmartToolViewModel().Tool;
+            var changedProperties = new List<string>();
+            viewModel.PropertyChanged += (sender, e) => changedProperties.Add(e.PropertyName);
+
+            viewModel.ToolName = "Tool";
+            Assert.True(viewModel.IsVisible);
+            Assert.Contains("IsVisible", changedProperties);
 
             Assert.True(viewModel.IsShowingGeneral);
             viewModel.ShowDetailsCommand.Execute(null);

@@ -4,6 +4,7 @@ namespace Telbezo.Palplus.Integration.Controls.StatusMonitor.RobotModel
 
 	using Telbezo.Palplus.Base;
 	using Telbezo.Palplus.Base.ParameterFramework;
+	using Telbezo.Palplus.PalPlusApi;
 
 	/// <summary>
 	/// The park station module.
@@ -34,11 +35,18 @@ namespace Telbezo.Palplus.Integration.Controls.StatusMonitor.RobotModel
 			this.MachineObject = this.Robot.GetMachineObject(this.MachineObjectReference, ParameterFragment.AllReportingParameters) ?? this.MachineObject;
 
 			// The child at position index is slot index + 1. Children beyond the third are dropped
-			// by the range check in ChangeTool.
+			// by the range check in ChangeTool. A slot that cannot be fetched keeps its tool, like
+			// the station above, and the remaining slots are still refreshed.
 			MachineObjectReference[] children = this.MachineObject != null ? this.MachineObject.Children.ToArray() : new MachineObjectReference[0];
 			for (int index = 0; index < children.Length; index++)
 			{
-				MachineObjectReference toolReference = this.Robot.GetMachineObject(children[index], ParameterFragment.MandatoryParameters).Children.FirstOrDefault();
+				IMachineObjectData slot = this.Robot.GetMachineObject(children[index], ParameterFragment.MandatoryParameters);
+				if (slot == null)
+				{
+					continue;
+				}
+
+				MachineObjectReference toolReference = slot.Children.FirstOrDefault();
 
 				this.ChangeTool(toolReference, index + 1);
 			}

@@ -239,7 +239,8 @@ namespace Telbezo.Palplus.Integration.Controls.StatusMonitor.RobotModel
 			// 1.0.
 			double lengthX = this.LengthX > 0.4 && this.LengthX < 4 ? this.LengthX : 0.85;
 			this.XScalingTransform.ScaleX = ((20.0 / 17.0) * lengthX);
-			var tmodel = SpatialFactory.CreateSpatial("DeviceSupport") as Module;
+			// The device support is the one module without a reference; a later reload reuses it.
+			var tmodel = this.modules.FirstOrDefault(module => module.MachineObjectReference == null) ?? SpatialFactory.CreateSpatial("DeviceSupport") as Module;
 			if (tmodel != null)
 			{
 				this.AddModule(tmodel);
@@ -385,8 +386,9 @@ namespace Telbezo.Palplus.Integration.Controls.StatusMonitor.RobotModel
 		/// </returns>
 		public Module GetModule(Guid objectId)
 		{
-			// First module whose reference has this object id, or null.
-			return this.modules.Where(module => module.MachineObjectReference.ObjectId == objectId).FirstOrDefault();
+			// First module whose reference has this object id, or null. The device support has no
+			// reference and never matches.
+			return this.modules.Where(module => module.MachineObjectReference != null && module.MachineObjectReference.ObjectId == objectId).FirstOrDefault();
 		}
 
 		/// <summary>
@@ -439,7 +441,7 @@ namespace Telbezo.Palplus.Integration.Controls.StatusMonitor.RobotModel
 			get
 			{
 				var transform = this.OriginTransform;
-				return new Vector3D(transform.OffsetZ, transform.OffsetX, transform.OffsetY);
+				return new Vector3D(transform.OffsetX, transform.OffsetZ, -transform.OffsetY);
 			}
 
 			set
@@ -545,7 +547,7 @@ namespace Telbezo.Palplus.Integration.Controls.StatusMonitor.RobotModel
 							try
 							{
 								IMachineObjectData toolMachineObject = this.dataService.GetMachineObject(toolReference);
-								foreach (var child in toolMachineObject.Children)
+								foreach (var child in toolMachineObject != null ? toolMachineObject.Children : new MachineObjectReference[0])
 								{
 									// Dictionary.Add throws ArgumentException if a child id is
 									// already mapped. Only PalException is caught below.
@@ -654,10 +656,10 @@ namespace Telbezo.Palplus.Integration.Controls.StatusMonitor.RobotModel
 		{
 			foreach (RobotArmModel robotArm in this.robotArms)
 			{
-				// Any arm without ToolControl makes the packet unconsumed at once.
+				// An arm without ToolControl is skipped; the arms after it are still checked.
 				if (robotArm.ToolControl == null)
 				{
-					return false;
+					continue;
 				}
 
 				if (packet.ParameterName == "ToolPresent" && packet.ObjectId == robotArm.ToolControl.ObjectId)

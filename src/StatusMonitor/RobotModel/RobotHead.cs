@@ -43,7 +43,7 @@ namespace Telbezo.Palplus.Integration.Controls.StatusMonitor.RobotModel
 
 		public double ZPosition
 		{
-			get { return this.TransformObject.OffsetY; }
+			get { return -this.TransformObject.OffsetY; }
 			set { this.TransformObject.OffsetY = -value; }
 		}
 

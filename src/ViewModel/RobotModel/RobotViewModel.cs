@@ -76,14 +76,16 @@ namespace Telbezo.Palplus.Integration.Controls.ViewModel.RobotModel
 
         private void ClearStatus()
         {
-            // Subscription ids are dropped on the calling thread. The bound collections are
-            // cleared on the dispatcher because WPF collection views require it. robot is detached
-            // but keeps its reference.
+            // Subscription ids and arms are dropped on the calling thread. The bound collections
+            // are cleared on the dispatcher because WPF collection views require it. robot is
+            // detached but keeps its reference.
             subscriptions.Clear();
+            robotArms.Clear();
             Dispatcher.Invoke(new Action(() =>
                                          {
                                              dataLoggers.Clear();
                                              parameters.Clear();
+                                             allToolLocations.Clear();
                                              if (robot != null)
                                              {
                                                  robot.Detach();
@@ -479,15 +481,17 @@ namespace Telbezo.Palplus.Integration.Controls.ViewModel.RobotModel
         void IStatusMonitorModule.Disconnect()
         {
             var remote = (IMachineRemoteService)serviceFactory.GetService(typeof(IMachineRemoteService));
-            // Nothing happens, not even ClearStatus, unless the remote service reports a live
-            // connection. ClearStatus in finally runs even when removing subscriptions fails.
-            if (remote != null && remote.IsConnected)
+            // Nothing happens, not even ClearStatus, without a remote service or before Connect.
+            // Feed subscriptions are removed only over a live connection; after a dropped one the
+            // handlers are still removed. ClearStatus in finally runs even when removing
+            // subscriptions fails.
+            if (remote != null && statusService != null)
             {
                 try
                 {
                     foreach (var subscription in subscriptions)
                     {
-                        if (subscription >= 0)
+                        if (subscription >= 0 && remote.IsConnected)
                         {
                             statusService.RemoveDataLoggingSubscription(subscription);
                         }
@@ -569,8 +573,8 @@ namespace Telbezo.Palplus.Integration.Controls.ViewModel.RobotModel
         private void UpdateToolInSlotOrParkstation(Guid objectId)
         {
             // Only tools not yet listed are fetched, so repeated ToolPresent packets for a known
-            // tool cost no service call.
-            if (AllToolLocations.FirstOrDefault(x => x.Tool.ToolObjectGuid.Equals(objectId)) == null)  // try to find in tool in slot/park station, if not yet listed in AllToolLocations
+            // tool cost no service call. The list is read on the dispatcher, which changes it.
+            if (Dispatcher.Invoke(() => AllToolLocations.FirstOrDefault(x => x.Tool.ToolObjectGuid.Equals(objectId))) == null)  // try to find in tool in slot/park station, if not yet listed in AllToolLocations
             {
                 var tool = dataService.GetMachineObject(objectId, ParameterFragment.Description);
                 if (tool != null)
@@ -796,12 +800,13 @@ namespace Telbezo.Palplus.Integration.Controls.ViewModel.RobotModel
             }
             var length = (double) packet.Data;
             // Each packet is matched against the X, Y and Z drives of every arm, and a match
-            // writes the value to the head built for that arm.
-            if (robotArms.Any())
+            // writes the value to the head built for that arm. A drive that an arm lacks never
+            // matches, and without a robot there is no head to move.
+            if (robot != null && robotArms.Any())
             {
                 foreach (var robotArm in robotArms)
                 {
-                    if (robotArm.DriveX.ObjectId.Equals(loggerId))
+                    if (robotArm.DriveX != null && robotArm.DriveX.ObjectId.Equals(loggerId))
                     {
                         dispatcherInvoke(() =>
                                          {
@@ -812,7 +817,7 @@ namespace Telbezo.Palplus.Integration.Controls.ViewModel.RobotModel
                                              }
                                          });
                     }
-                    else if (robotArm.DriveY.ObjectId.Equals(loggerId))
+                    else if (robotArm.DriveY != null && robotArm.DriveY.ObjectId.Equals(loggerId))
                     {
                         dispatcherInvoke(() =>
                                          {
@@ -823,7 +828,7 @@ namespace Telbezo.Palplus.Integration.Controls.ViewModel.RobotModel
                                              }
                                          });
                     }
-                    else if (robotArm.DriveZ.ObjectId.Equals(loggerId))
+                    else if (robotArm.DriveZ != null && robotArm.DriveZ.ObjectId.Equals(loggerId))
                     {
                         dispatcherInvoke(() =>
                                          {
@@ -916,22 +921,27 @@ namespace Telbezo.Palplus.Integration.Controls.ViewModel.RobotModel
 
                 if (obj != null && obj.Children != null)
                 {
-                    lock (dataLoggersLock)
+                    // The bound parameters are changed on the dispatcher, as the temperature
+                    // handler does.
+                    Dispatcher.Invoke(new Action(() =>
                     {
-                        var children = obj.Children.ToArray();
-                        for (int i = 0; i < children.Length; i++)
+                        lock (dataLoggersLock)
                         {
-                            var child = children[i];
-                            if (dataLoggers.ContainsKey(child.ObjectId))
+                            var children = obj.Children.ToArray();
+                            for (int i = 0; i < children.Length; i++)
                             {
-                                var existingParameter = parameters.FirstOrDefault(candidate => candidate.DataLogger.ObjectId.Equals(child.ObjectId));
-                                // If no parameter was created yet for this logger,
-                                // existingParameter is null and Remove simply returns false.
-                                parameters.Remove(existingParameter);
-                                dataLoggers.Remove(child.ObjectId);
+                                var child = children[i];
+                                if (dataLoggers.ContainsKey(child.ObjectId))
+                                {
+                                    var existingParameter = parameters.FirstOrDefault(candidate => candidate.DataLogger.ObjectId.Equals(child.ObjectId));
+                                    // If no parameter was created yet for this logger,
+                                    // existingParameter is null and Remove simply returns false.
+                                    parameters.Remove(existingParameter);
+                                    dataLoggers.Remove(child.ObjectId);
+                                }
                             }
                         }
-                    }
+                    }));
                     OnPropertyChanged("DataParameters");
                 }
             }
@@ -1001,7 +1011,7 @@ namespace Telbezo.Palplus.Integration.Controls.ViewModel.RobotModel
 
         private void UpdateModel()
         {
-            if (dataService != null)
+            if (dataService != null && robot != null)
             {
                 robot.Reload();
             }

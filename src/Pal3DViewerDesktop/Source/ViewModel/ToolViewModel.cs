@@ -220,9 +220,13 @@ namespace Telbezo.Palplus.Integration.Controls.Pal3DViewerDesktop.Source.ViewMod
             if (toolModule.Children.Any())
             {
                 // The tool counts as a temperature tool when a child has the syringe heater
-                // description. With no children, IsTemperatureTool keeps its previous value.
+                // description.
                 MachineObjectReference temperatureObject = toolModule.Children.FirstOrDefault(x => (x.DescriptionName.Equals("SyringeHeaterDescription")));
                 this.IsTemperatureTool = (temperatureObject != null);
+            }
+            else
+            {
+                this.IsTemperatureTool = false;
             }
 
             string smartObjectName = string.Empty;
@@ -323,12 +327,16 @@ namespace Telbezo.Palplus.Integration.Controls.Pal3DViewerDesktop.Source.ViewMod
                     }
                     else 
                     {
-                        // Tool-only parameters go to NotMounted, which is the general page only.
+                        // Tool-only parameters go to NotMounted, which is the general page only. Null
+                        // results from the factory are skipped, as for smart parameters.
                         SmartSyringeParameterViewModelFactory factory = new SmartSyringeParameterViewModelFactory();
                         ISmartSyringeParameter viewModelParameter = factory.Create(smartObjectName, parameter,
                            parameter.ParameterDescription, SmartSyringeGroupEnumeration.NotMounted);
-                        viewModelParameter.IsVisibleOnGeneral = SmartSyringeParameterViewModelFactory.IsVisible(parameter.ParameterDescription);
-                        this.smartSyringeParameters.Add(viewModelParameter);
+                        if (viewModelParameter != null)
+                        {
+                            viewModelParameter.IsVisibleOnGeneral = SmartSyringeParameterViewModelFactory.IsVisible(parameter.ParameterDescription);
+                            this.smartSyringeParameters.Add(viewModelParameter);
+                        }
                     }
                 }
             }
@@ -436,6 +444,7 @@ namespace Telbezo.Palplus.Integration.Controls.Pal3DViewerDesktop.Source.ViewMod
             {
                 this.toolName = value;
                 this.OnPropertyChanged("ToolName");
+                this.OnPropertyChanged("IsVisible");
             }
         }
 
