@@ -9,8 +9,6 @@ namespace Telbezo.Palplus.Integration.Controls.StatusMonitor
 
 	using NLog;
 
-	using Vector3D = System.Windows.Media.Media3D.Vector3D;
-
 	using ServiceCommunicationException = System.ServiceModel.CommunicationException;
 
 	/// <summary>

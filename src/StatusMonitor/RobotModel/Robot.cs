@@ -174,12 +174,11 @@ namespace Telbezo.Palplus.Integration.Controls.StatusMonitor.RobotModel
 
 		protected override void InitializeSpatial()
 		{
-			InteractionModel interactionModel = this.InteractionModel;
 			this.TransformObject = this.InteractionModel.GetInteractionObject("LocalTransform") as TranslateTransform3D;
-			this.MainVisual = this.InteractionModel.GetInteractionObject(interactionModel.InteractionRoot) as ModelVisual3D;
-			this.AttachVisual = interactionModel.GetInteractionObject("Origin") as ModelVisual3D;
-			this.OriginTransform = interactionModel.GetInteractionObject("OriginTransform") as TranslateTransform3D;
-			this.XScalingTransform = interactionModel.GetInteractionObject("xScalingTransform") as ScaleTransform3D;
+			this.MainVisual = this.InteractionModel.GetInteractionObject(this.InteractionModel.InteractionRoot) as ModelVisual3D;
+			this.AttachVisual = this.InteractionModel.GetInteractionObject("Origin") as ModelVisual3D;
+			this.OriginTransform = this.InteractionModel.GetInteractionObject("OriginTransform") as TranslateTransform3D;
+			this.XScalingTransform = this.InteractionModel.GetInteractionObject("xScalingTransform") as ScaleTransform3D;
 			this.Attach();
 			this.Reload();
 		}
@@ -240,11 +239,11 @@ namespace Telbezo.Palplus.Integration.Controls.StatusMonitor.RobotModel
 			double lengthX = this.LengthX > 0.4 && this.LengthX < 4 ? this.LengthX : 0.85;
 			this.XScalingTransform.ScaleX = ((20.0 / 17.0) * lengthX);
 			// The device support is the one module without a reference; a later reload reuses it.
-			var tmodel = this.modules.FirstOrDefault(module => module.MachineObjectReference == null) ?? SpatialFactory.CreateSpatial("DeviceSupport") as Module;
-			if (tmodel != null)
+			var deviceSupport = this.modules.FirstOrDefault(module => module.MachineObjectReference == null) ?? SpatialFactory.CreateSpatial("DeviceSupport") as Module;
+			if (deviceSupport != null)
 			{
-				this.AddModule(tmodel);
-				tmodel.Reload();
+				this.AddModule(deviceSupport);
+				deviceSupport.Reload();
 			}
 		}
 
@@ -277,16 +276,16 @@ namespace Telbezo.Palplus.Integration.Controls.StatusMonitor.RobotModel
 					head.MountedTool = newTool;
 
 					// Get SPME/Syringe Object if exits
-					IMachineObjectData spme = null;
+					IMachineObjectData toolObject = null;
 					IMachineObjectData smartObject = null;
 					if (toolReference != null)
 					{
-						spme = this.dataService.GetMachineObject(toolReference);
-						if (spme != null)
+						toolObject = this.dataService.GetMachineObject(toolReference);
+						if (toolObject != null)
 						{
 							// The smart object is the tool's first child described as a smart
 							// syringe or smart SPME.
-							MachineObjectReference smartObjectReference = spme.Children.FirstOrDefault(x => x.DescriptionName.Equals("SmartSyringeDescription") || x.DescriptionName.Equals("SmartSpmeDescription"));
+							MachineObjectReference smartObjectReference = toolObject.Children.FirstOrDefault(x => x.DescriptionName.Equals("SmartSyringeDescription") || x.DescriptionName.Equals("SmartSpmeDescription"));
 							if (smartObjectReference != null)
 							{
 								smartObject = this.dataService.GetMachineObject(smartObjectReference);
@@ -296,7 +295,7 @@ namespace Telbezo.Palplus.Integration.Controls.StatusMonitor.RobotModel
 
 					// When the tool is removed, the event is still raised, with null tool and
 					// smart object.
-					this.OnToolUpdateChangedParametersEvent(new ToolUpdatedChangeParametersEventArgs(toolControl, spme, smartObject));
+					this.OnToolUpdateChangedParametersEvent(new ToolUpdatedChangeParametersEventArgs(toolControl, toolObject, smartObject));
 				}
 			}
 		}
@@ -397,8 +396,7 @@ namespace Telbezo.Palplus.Integration.Controls.StatusMonitor.RobotModel
 		/// </summary>
 		protected override void OnAttach()
 		{
-			ModelVisual3D mainVisual = this.MainVisual;
-			if (this.viewport != null && mainVisual != null)
+			if (this.viewport != null && this.MainVisual != null)
 			{
 				this.Viewport.Children.Add(this.MainVisual);
 			}
@@ -406,8 +404,7 @@ namespace Telbezo.Palplus.Integration.Controls.StatusMonitor.RobotModel
 
 		protected override void OnDetach()
 		{
-			ModelVisual3D mainVisual = this.MainVisual;
-			if (this.viewport != null && mainVisual != null)
+			if (this.viewport != null && this.MainVisual != null)
 			{
 				this.Viewport.Children.Remove(this.MainVisual);
 			}
@@ -580,11 +577,11 @@ namespace Telbezo.Palplus.Integration.Controls.StatusMonitor.RobotModel
 		/// </returns>
 		internal IMachineObjectData GetParentTool(Guid objectId)
 		{
-			IMachineObjectData toolReference;
+			IMachineObjectData parentTool;
 			// Returns null for ids not mapped by GetTool.
-			this.toolChildrens.TryGetValue(objectId, out toolReference);
+			this.toolChildrens.TryGetValue(objectId, out parentTool);
 
-			return toolReference;
+			return parentTool;
 		}
 
 		/// <summary>
@@ -598,8 +595,7 @@ namespace Telbezo.Palplus.Integration.Controls.StatusMonitor.RobotModel
 		/// </returns>
 		internal IMachineObjectData GetParentModule(IMachineObjectData child)
 		{
-			IMachineObjectData module = this.dataService.GetMachineObjectParent(child, ParameterFragment.MandatoryParameters);
-			return module;
+			return this.dataService.GetMachineObjectParent(child, ParameterFragment.MandatoryParameters);
 		}
 
 		#endregion

@@ -2,12 +2,11 @@ namespace Telbezo.Palplus.Integration.Controls.StatusMonitor.RobotModel
 {
 	using System;
 
-	using Telbezo.Palplus.Integration.Controls.Interaction;
 	using Telbezo.Palplus.Integration.Controls.ViewModel.RobotModel;
 
 	using NLog;
 
-	using Point3D = System.Windows.Media.Media3D.Point3D;
+	using ModelVisual3D = System.Windows.Media.Media3D.ModelVisual3D;
 	using TranslateTransform3D = System.Windows.Media.Media3D.TranslateTransform3D;
 	using Vector3D = System.Windows.Media.Media3D.Vector3D;
 
@@ -65,15 +64,13 @@ namespace Telbezo.Palplus.Integration.Controls.StatusMonitor.RobotModel
 
 		protected override void InitializeSpatial()
 		{
-			InteractionModel model = InteractionModel;
-
 			// Z moves the whole head via the Z axis transform. X and Y move the arm transform
 			// instead.
-			TransformObject = InteractionModel.GetInteractionObject("ZAxisTransform") as TranslateTransform3D;
+			this.TransformObject = this.InteractionModel.GetInteractionObject("ZAxisTransform") as TranslateTransform3D;
 			// Because AttachVisual is still unset, ToolMounting also becomes AttachVisual, so
 			// mounted tools attach there.
-			MainVisual = InteractionModel.GetInteractionObject("ToolMounting") as System.Windows.Media.Media3D.ModelVisual3D;
-			ArmTransform = model.GetInteractionObject("ArmTransform") as TranslateTransform3D;
+			this.MainVisual = this.InteractionModel.GetInteractionObject("ToolMounting") as ModelVisual3D;
+			this.ArmTransform = this.InteractionModel.GetInteractionObject("ArmTransform") as TranslateTransform3D;
 		}
 
 		#endregion
@@ -135,10 +132,10 @@ namespace Telbezo.Palplus.Integration.Controls.StatusMonitor.RobotModel
 			Spatial parent = this.Parent;
 			// The head attaches its whole interaction root, not only MainVisual, into the parent's
 			// attach point.
-			System.Windows.Media.Media3D.ModelVisual3D parentVisual = this.InteractionModel.GetInteractionObject(this.InteractionModel.InteractionRoot) as System.Windows.Media.Media3D.ModelVisual3D;
-			if (parent != null && parent.AttachVisual != null && parentVisual != null)
+			ModelVisual3D rootVisual = this.InteractionModel.GetInteractionObject(this.InteractionModel.InteractionRoot) as ModelVisual3D;
+			if (parent != null && parent.AttachVisual != null && rootVisual != null)
 			{
-				parent.AttachVisual.Children.Add(parentVisual);
+				parent.AttachVisual.Children.Add(rootVisual);
 			}
 		}
 
