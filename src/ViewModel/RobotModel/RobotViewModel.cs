@@ -233,8 +233,8 @@ namespace Telbezo.Palplus.Integration.Controls.ViewModel.RobotModel
                     }
                 }
 
-                var subscriptionAt = new StatusSubscriptionData(DataLoggerEndpoint.CreateLocal(HandleAxisPositionUpdate, true), SubscriptionTopics.Parameter);
-                var subscriptionId = statusService.AddDataLoggingSubscription(id, subscriptionAt);
+                var axisSubscription = new StatusSubscriptionData(DataLoggerEndpoint.CreateLocal(HandleAxisPositionUpdate, true), SubscriptionTopics.Parameter);
+                var subscriptionId = statusService.AddDataLoggingSubscription(id, axisSubscription);
                 // A negative id means the service did not register the subscription. Only
                 // registered ids are kept, so Disconnect removes only those, and an empty list
                 // afterwards triggers the status text below.
@@ -242,14 +242,14 @@ namespace Telbezo.Palplus.Integration.Controls.ViewModel.RobotModel
                 {
                     subscriptions.Add(subscriptionId);
                 }
-                var subscriptionTemp = new StatusSubscriptionData(DataLoggerEndpoint.CreateLocal(HandleTemperatureUpdate, false), SubscriptionTopics.Temperature);
-                subscriptionId = statusService.AddDataLoggingSubscription(id, subscriptionTemp);
+                var temperatureSubscription = new StatusSubscriptionData(DataLoggerEndpoint.CreateLocal(HandleTemperatureUpdate, false), SubscriptionTopics.Temperature);
+                subscriptionId = statusService.AddDataLoggingSubscription(id, temperatureSubscription);
                 if (subscriptionId >= 0)
                 {
                     subscriptions.Add(subscriptionId);
                 }
-                var subscriptionPm = new StatusSubscriptionData(DataLoggerEndpoint.CreateLocal(HandleStatusUpdate, true), SubscriptionTopics.Status);
-                subscriptionId = statusService.AddDataLoggingSubscription(id, subscriptionPm);
+                var statusSubscription = new StatusSubscriptionData(DataLoggerEndpoint.CreateLocal(HandleStatusUpdate, true), SubscriptionTopics.Status);
+                subscriptionId = statusService.AddDataLoggingSubscription(id, statusSubscription);
                 if (subscriptionId >= 0)
                 {
                     subscriptions.Add(subscriptionId);
@@ -281,7 +281,7 @@ namespace Telbezo.Palplus.Integration.Controls.ViewModel.RobotModel
             // Objects are queried on the calling thread, while the bound collection is only
             // changed inside the synchronous dispatcher call. GetDisplayLocation runs first so
             // Parent is set before CreateTool reads it.
-            Dispatcher.Invoke((Action)(() =>
+            Dispatcher.Invoke(() =>
             {
                 foreach (var tool in allTools)
                 {
@@ -292,7 +292,7 @@ namespace Telbezo.Palplus.Integration.Controls.ViewModel.RobotModel
                     allToolLocations.Add(smartTool);
                 }
                 OnPropertyChanged(() => AllToolLocations);
-            }));
+            });
         }
 
         // get tools inside robot, syringe heater, upper tool position
@@ -333,7 +333,7 @@ namespace Telbezo.Palplus.Integration.Controls.ViewModel.RobotModel
 
         private void UpdateTool(IMachineObjectData objectData)
         {
-            Dispatcher.Invoke((Action)(() =>
+            Dispatcher.Invoke(() =>
             {
                 if (objectData.MachineObjectDescription.HasCapability("ITool"))
                 {
@@ -343,11 +343,11 @@ namespace Telbezo.Palplus.Integration.Controls.ViewModel.RobotModel
                         if (objectData.Children.Any())
                         {
                             IMachineObjectData smartSyringe = null;
-                            var smartSring = objectData.Children.FirstOrDefault(x => x.DescriptionName.Equals("SmartSpmeDescription") || x.DescriptionName.Equals("SmartSyringeDescription"));
+                            var smartSyringeReference = objectData.Children.FirstOrDefault(x => x.DescriptionName.Equals("SmartSpmeDescription") || x.DescriptionName.Equals("SmartSyringeDescription"));
                             // A tool holding a smart syringe or SPME returns here without
                             // rebuilding its entry or raising AllToolLocations. A tool without
                             // children keeps its entry unchanged too.
-                            if (smartSring != null)
+                            if (smartSyringeReference != null)
                             {
                                 //restore stripped tools (tools with nested syringes only get updated when they are hot tools and get restored for GUI)
                                 return;
@@ -436,7 +436,7 @@ namespace Telbezo.Palplus.Integration.Controls.ViewModel.RobotModel
                     }
                 }
                 OnPropertyChanged(()=> AllToolLocations);
-            }));
+            });
         }
 
         private void DataService_MachineObjectChanged(object sender, MachineObjectEventArgs e)
@@ -458,23 +458,23 @@ namespace Telbezo.Palplus.Integration.Controls.ViewModel.RobotModel
             {
                 // The tool is read again by reference. Children of this fresh copy, not of
                 // toolObject, decide the syringe and the heater flag.
-                IMachineObjectData gitToolData = dataService.GetMachineObject(toolObject.GetReference());
+                IMachineObjectData toolData = dataService.GetMachineObject(toolObject.GetReference());
                 Guid parentObjectId = Guid.Empty;
-                if(gitToolData != null)
+                if(toolData != null)
                 {
-                    var smartSyringe = gitToolData.Children.FirstOrDefault(x => x.DescriptionName.Equals("SmartSyringeDescription") || x.DescriptionName.Equals("SmartSpmeDescription"));
+                    var smartSyringe = toolData.Children.FirstOrDefault(x => x.DescriptionName.Equals("SmartSyringeDescription") || x.DescriptionName.Equals("SmartSpmeDescription"));
                     if(smartSyringe != null)
                     {
                         syringe = dataService.GetMachineObject(smartSyringe);
                     }
-                    var syringeHeater = gitToolData.Children.FirstOrDefault(x => x.DescriptionName.Equals("SyringeHeaterDescription"));
+                    var syringeHeater = toolData.Children.FirstOrDefault(x => x.DescriptionName.Equals("SyringeHeaterDescription"));
                     isTemperatureTool = syringeHeater != null;
                 }
                 // toolObject.Parent is read unconditionally, so every tool passed here needs a
                 // parent. A null toolObject returns the view model unchanged.
                 parentObjectId = toolObject.Parent.ObjectId;
                 smartToolViewModel.Tool.IsTemperatureTool = isTemperatureTool;
-                smartToolViewModel.Tool.CreateTool(gitToolData, syringe, parentObjectId);
+                smartToolViewModel.Tool.CreateTool(toolData, syringe, parentObjectId);
             }
             return smartToolViewModel;
         }
@@ -729,8 +729,7 @@ namespace Telbezo.Palplus.Integration.Controls.ViewModel.RobotModel
                 {
                     var packet = (DataLoggingPacket)data;
 
-                    bool consumed = false;
-                    var parameter = new Action(() =>
+                    var consumePacket = new Action(() =>
                     {
                         // The robot gets the first chance to consume the packet. Only if it
                         // declines are the modules asked, in order, and the first one that
@@ -744,7 +743,6 @@ namespace Telbezo.Palplus.Integration.Controls.ViewModel.RobotModel
                                 {
                                     if (observer.ConsumeUpdatePacket(packet))
                                     {
-                                        consumed = true;
                                         break;
                                     }
                                 }
@@ -753,7 +751,7 @@ namespace Telbezo.Palplus.Integration.Controls.ViewModel.RobotModel
                     });
                     // Invoke blocks until the scene has processed the packet, so the ToolPresent
                     // handling below always sees the updated scene.
-                    dispatcherInvoke(parameter);
+                    dispatcherInvoke(consumePacket);
 
                     // This runs on the subscription's thread. UpdateToolInSlotOrParkstation
                     // queries the data service here, and UpdateTool marshals its own collection
