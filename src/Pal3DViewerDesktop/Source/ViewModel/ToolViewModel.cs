@@ -152,7 +152,7 @@ namespace Telbezo.Palplus.Integration.Controls.Pal3DViewerDesktop.Source.ViewMod
         private void ToolViewModel_ModuleDataChangedEvent(object e)
         {
             // A null payload is ignored.
-            if ((e == null))
+            if (e == null)
                 return;
 
             try
@@ -164,7 +164,7 @@ namespace Telbezo.Palplus.Integration.Controls.Pal3DViewerDesktop.Source.ViewMod
                 var changedMachineObject = args.ModifiedMachineObject;
 
                 //Check for changed tool
-                if ((changedMachineObject != null))
+                if (changedMachineObject != null)
                 {
                     // Matching is by name; a change to the tool itself or to one of its direct
                     // children is passed to UpdateParameters. Deeper descendants are not matched.
